@@ -1,0 +1,100 @@
+using System;
+using System.Linq;
+using System.Text;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Timers;
+
+namespace _04SocketThread
+{
+    class Program
+    {
+        /// <summary>
+        /// Shared by every client's pending receive, so overlapping reads from two clients can
+        /// overwrite each other's bytes before they are decoded.
+        /// </summary>
+        static byte[] buffer = new byte[1024];
+
+        static void Main(string[] args)
+        {
+            Socket mySever = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+            mySever.Bind(new IPEndPoint(IPAddress.Any, 4554));
+            mySever.Listen(10);
+            // Accepting is asynchronous; the ReadKey below keeps the process alive, and any key
+            // press ends the server.
+            mySever.BeginAccept(new AsyncCallback(ClientAcceptCallBack), mySever);
+            Console.WriteLine("Server is Ready！");
+            Console.ReadKey();
+        }
+
+
+        static void ClientAcceptCallBack(IAsyncResult result)
+        {
+            Socket mySever = (Socket)result.AsyncState;
+            Socket clientScoket = mySever.EndAccept(result);
+            // UTF-16 encoding, so a client must decode with the same encoding; every character
+            // costs two bytes.
+            clientScoket.Send(Encoding.Unicode.GetBytes("Hi,I accept your request at " + DateTime.Now.ToString()));
+            System.Timers.Timer timer = new System.Timers.Timer();
+            timer.Interval = 2000;
+            timer.Enabled = true;
+            timer.Elapsed += delegate(object o, ElapsedEventArgs a)
+             {
+                 // Connected reflects only the last socket operation, so a dropped client is
+                 // usually noticed after a Send fails.
+                 if (clientScoket.Connected)
+                 {
+                     try
+                     {
+                         clientScoket.Send(Encoding.Unicode.GetBytes("I accept your orther request at " + DateTime.Now.ToString()));
+                     }
+                     catch (SocketException socketEx)
+                     {
+                         Console.WriteLine(socketEx.Message);
+                     }
+                 }
+                 else
+                 {
+                     timer.Stop();
+                     timer.Enabled = false;
+                     Console.WriteLine("Client is not contect,timer is stop!");
+                 }
+             };
+            timer.Start();
+            // Receiving starts only after the greeting and timer are set up for this client.
+            clientScoket.BeginReceive(buffer, 0, buffer.Length, SocketFlags.None, new AsyncCallback(ReceiveCallBack), clientScoket);
+            // Re-arming the accept after handling one client is what lets further clients connect.
+            mySever.BeginAccept(new AsyncCallback(ClientAcceptCallBack), mySever);
+        }
+
+        static void ReceiveCallBack(IAsyncResult result)
+        {
+            try
+            {
+                Socket clientScoket = (Socket)result.AsyncState;
+
+                int receiveNumber = clientScoket.EndReceive(result);
+                // Zero bytes means the client closed its side; the socket is closed and no further
+                // receive is posted.
+                if (receiveNumber == 0)
+                {
+                    clientScoket.Close();
+                    return;
+                }
+                // A 1024-byte read can end mid-character or mid-message, since TCP carries no
+                // message boundaries.
+                string receiveStr = Encoding.Unicode.GetString(buffer, 0, receiveNumber);
+
+                Console.WriteLine(receiveStr + " from " + clientScoket.RemoteEndPoint.ToString());
+
+                clientScoket.BeginReceive(buffer, 0, buffer.Length, SocketFlags.None, new AsyncCallback(ReceiveCallBack), clientScoket);
+
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine(ex.Message);
+            }
+        }
+    }
+}
