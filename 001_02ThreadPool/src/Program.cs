@@ -19,6 +19,7 @@ namespace _02ThreadPool
             // Main's and its output interleaves with the loop below.
             MyAsyncDelegate my = new MyAsyncDelegate(SayHello);
             my.BeginInvoke("Alex", new AsyncCallback(Completed), null);
+            ThreadPool.QueueUserWorkItem(new WaitCallback(AsyncCallBack), "ThreadPool work item");
 
             for (int i = 0; i < 6; i++)
             {

@@ -10,12 +10,6 @@ namespace _04SocketThread
 {
     class Program
     {
-        /// <summary>
-        /// Shared by every client's pending receive, so overlapping reads from two clients can
-        /// overwrite each other's bytes before they are decoded.
-        /// </summary>
-        static byte[] buffer = new byte[1024];
-
         static void Main(string[] args)
         {
             Socket mySever = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
@@ -62,8 +56,10 @@ namespace _04SocketThread
                  }
              };
             timer.Start();
-            // Receiving starts only after the greeting and timer are set up for this client.
-            clientScoket.BeginReceive(buffer, 0, buffer.Length, SocketFlags.None, new AsyncCallback(ReceiveCallBack), clientScoket);
+            // Receiving starts only after the greeting and timer are set up for this client. Each
+            // client has its own buffer, handed to ReceiveCallBack together with its socket.
+            byte[] buffer = new byte[1024];
+            clientScoket.BeginReceive(buffer, 0, buffer.Length, SocketFlags.None, new AsyncCallback(ReceiveCallBack), Tuple.Create(clientScoket, buffer));
             // Re-arming the accept after handling one client is what lets further clients connect.
             mySever.BeginAccept(new AsyncCallback(ClientAcceptCallBack), mySever);
         }
@@ -72,7 +68,8 @@ namespace _04SocketThread
         {
             try
             {
-                Socket clientScoket = (Socket)result.AsyncState;
+                Socket clientScoket = ((Tuple<Socket, byte[]>)result.AsyncState).Item1;
+                byte[] buffer = ((Tuple<Socket, byte[]>)result.AsyncState).Item2;
 
                 int receiveNumber = clientScoket.EndReceive(result);
                 // Zero bytes means the client closed its side; the socket is closed and no further
@@ -88,7 +85,7 @@ namespace _04SocketThread
 
                 Console.WriteLine(receiveStr + " from " + clientScoket.RemoteEndPoint.ToString());
 
-                clientScoket.BeginReceive(buffer, 0, buffer.Length, SocketFlags.None, new AsyncCallback(ReceiveCallBack), clientScoket);
+                clientScoket.BeginReceive(buffer, 0, buffer.Length, SocketFlags.None, new AsyncCallback(ReceiveCallBack), result.AsyncState);
 
             }
             catch (Exception ex)
