@@ -56,30 +56,30 @@ namespace Tests
         {
             using (Socket alpha = Connect(), bravo = Connect())
             {
-                string alphaText = string.Concat(Enumerable.Range(0, 1000).Select(i => "alpha" + i + ";"));
-                string bravoText = string.Concat(Enumerable.Range(0, 1000).Select(i => "bravo" + i + ";"));
-                for (int i = 0; i < 1000; i++)
+                string[] alphaSent = Enumerable.Range(0, 1000).Select(i => "alpha" + i + ";").ToArray();
+                string[] bravoSent = Enumerable.Range(0, 1000).Select(i => "bravo" + i + ";").ToArray();
+                for (int i = 0; i < alphaSent.Length; i++)
                 {
-                    alpha.Send(Encoding.Unicode.GetBytes("alpha" + i + ";"));
-                    bravo.Send(Encoding.Unicode.GetBytes("bravo" + i + ";"));
+                    alpha.Send(Encoding.Unicode.GetBytes(alphaSent[i]));
+                    bravo.Send(Encoding.Unicode.GetBytes(bravoSent[i]));
                 }
 
-                Assert.True(Output.WaitFor(() => Printed(alpha) == alphaText && Printed(bravo) == bravoText));
+                Assert.True(Output.WaitFor(() => Printed(alpha) == string.Concat(alphaSent) && Printed(bravo) == string.Concat(bravoSent)));
             }
         }
 
         [Fact]
         public void ServerClosesTheSocketAndStopsTheTimerOfAClientThatClosed()
         {
-            const string stopped = "Client is not contect,timer is stop!";
-            int before = Output.Text.Split('\n').Count(line => line.StartsWith(stopped));
+            Func<int> stopped = () => Output.Text.Split('\n').Count(line => line.StartsWith("Client is not contect,timer is stop!"));
+            int before = stopped();
             using (Socket client = Connect())
             {
                 client.Shutdown(SocketShutdown.Send);
 
                 // The server's close ends the stream after the greeting and at most one timer message.
                 Assert.Contains(string.Empty, new[] { Receive(client), Receive(client), Receive(client) });
-                Assert.True(Output.WaitFor(() => Output.Text.Split('\n').Count(line => line.StartsWith(stopped)) > before), Output.Text);
+                Assert.True(Output.WaitFor(() => stopped() > before), Output.Text);
             }
         }
 

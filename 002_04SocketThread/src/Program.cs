@@ -68,8 +68,9 @@ namespace _04SocketThread
         {
             try
             {
-                Socket clientScoket = ((Tuple<Socket, byte[]>)result.AsyncState).Item1;
-                byte[] buffer = ((Tuple<Socket, byte[]>)result.AsyncState).Item2;
+                Tuple<Socket, byte[]> state = (Tuple<Socket, byte[]>)result.AsyncState;
+                Socket clientScoket = state.Item1;
+                byte[] buffer = state.Item2;
 
                 int receiveNumber = clientScoket.EndReceive(result);
                 // Zero bytes means the client closed its side; the socket is closed and no further
@@ -85,7 +86,7 @@ namespace _04SocketThread
 
                 Console.WriteLine(receiveStr + " from " + clientScoket.RemoteEndPoint.ToString());
 
-                clientScoket.BeginReceive(buffer, 0, buffer.Length, SocketFlags.None, new AsyncCallback(ReceiveCallBack), result.AsyncState);
+                clientScoket.BeginReceive(buffer, 0, buffer.Length, SocketFlags.None, new AsyncCallback(ReceiveCallBack), state);
 
             }
             catch (Exception ex)
