@@ -1,8 +1,10 @@
 using System;
 using System.Diagnostics;
 using System.Linq;
+using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -10,10 +12,44 @@ namespace Tests
 {
     public class SocketTests
     {
+        static readonly string ClientOutputAfterTheServerClosed;
+
         static SocketTests()
         {
+            // The client meets a server that closes, before the server below takes the port for good.
+            ClientOutputAfterTheServerClosed = RunClientAgainstAServerThatCloses();
             // Main returns at once without a terminal; its listening socket and callbacks stay.
             Output.RunMain("_04SocketThread.Program, 002_04SocketThread");
+        }
+
+        static Process StartClient()
+        {
+            var start = new ProcessStartInfo("mono", "004_05SocketThreadClient.exe")
+            {
+                UseShellExecute = false,
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory
+            };
+            return Process.Start(start);
+        }
+
+        static string RunClientAgainstAServerThatCloses()
+        {
+            var listener = new TcpListener(IPAddress.Any, 4554);
+            listener.Start();
+            using (Process client = StartClient())
+            {
+                using (Socket server = listener.AcceptSocket())
+                {
+                    server.Send(Encoding.Unicode.GetBytes("Hi"));
+                }
+                listener.Stop();
+                string greeting = client.StandardOutput.ReadLine();
+                Thread.Sleep(1000);
+                client.Kill();
+                return greeting + client.StandardOutput.ReadToEnd();
+            }
         }
 
         static Socket Connect()
@@ -86,14 +122,7 @@ namespace Tests
         [Fact]
         public async Task ClientSendsTypedLinesAndPrintsTheGreeting()
         {
-            var start = new ProcessStartInfo("mono", "004_05SocketThreadClient.exe")
-            {
-                UseShellExecute = false,
-                RedirectStandardInput = true,
-                RedirectStandardOutput = true,
-                WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory
-            };
-            using (Process client = Process.Start(start))
+            using (Process client = StartClient())
             {
                 try
                 {
@@ -110,6 +139,12 @@ namespace Tests
                     client.Kill();
                 }
             }
+        }
+
+        [Fact]
+        public void ClientStopsReceivingOnceTheServerCloses()
+        {
+            Assert.Equal("Hi", ClientOutputAfterTheServerClosed);
         }
     }
 }

@@ -29,7 +29,14 @@ namespace _04SocketThread
             Socket clientScoket = mySever.EndAccept(result);
             // UTF-16 encoding, so a client must decode with the same encoding; every character
             // costs two bytes.
-            clientScoket.Send(Encoding.Unicode.GetBytes("Hi,I accept your request at " + DateTime.Now.ToString()));
+            try
+            {
+                clientScoket.Send(Encoding.Unicode.GetBytes("Hi,I accept your request at " + DateTime.Now.ToString()));
+            }
+            catch (SocketException socketEx)
+            {
+                Console.WriteLine(socketEx.Message);
+            }
             System.Timers.Timer timer = new System.Timers.Timer();
             timer.Interval = 2000;
             timer.Enabled = true;
@@ -92,6 +99,7 @@ namespace _04SocketThread
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
+                ((Tuple<Socket, byte[]>)result.AsyncState).Item1.Close();
             }
         }
     }

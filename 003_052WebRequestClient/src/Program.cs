@@ -48,8 +48,8 @@ namespace _05_2WebRequestClient
             //这里信息比较简单可以能这样发送  id=1
             byte[] buffer = Encoding.Unicode.GetBytes("Id:1");
             stream.Write(buffer, 0, buffer.Length);
-            // The response is only requested after the body is written; the request stream is
-            // never closed, so the body's end depends on how HttpWebRequest finishes a POST.
+            // Closing the request stream ends the body before the response is requested.
+            stream.Close();
             request.BeginGetResponse(new AsyncCallback(EndGetResponse), request);
         }
         private static void EndGetResponse(IAsyncResult result)
@@ -66,6 +66,7 @@ namespace _05_2WebRequestClient
             // assembly passes the binder but throws InvalidCastException here.
             Person person = (Person)formatter.Deserialize(stream);
             Console.WriteLine(string.Format("Person Id:{0},Name:{1},Age:{2}", person.Id, person.Name, person.Age));
+            response.Close();
         }
         /// <summary>线程池线程工作状态 
         /// 

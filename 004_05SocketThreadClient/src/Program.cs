@@ -32,6 +32,11 @@ namespace _05SocketThreadClient
         {
             Socket clientSocket = (Socket)result.AsyncState;
             int receivedBytes = clientSocket.EndReceive(result);
+            // Zero bytes means the server closed the connection; no further receive is posted.
+            if (receivedBytes == 0)
+            {
+                return;
+            }
 
             // Both sides must use UTF-16, two bytes per character, so a receive that splits a
             // character garbles it.
