@@ -73,9 +73,9 @@ namespace _04SocketThread
 
         static void ReceiveCallBack(IAsyncResult result)
         {
+            Tuple<Socket, byte[]> state = (Tuple<Socket, byte[]>)result.AsyncState;
             try
             {
-                Tuple<Socket, byte[]> state = (Tuple<Socket, byte[]>)result.AsyncState;
                 Socket clientScoket = state.Item1;
                 byte[] buffer = state.Item2;
 
@@ -99,7 +99,7 @@ namespace _04SocketThread
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
-                ((Tuple<Socket, byte[]>)result.AsyncState).Item1.Close();
+                state.Item1.Close();
             }
         }
     }
