@@ -12,12 +12,12 @@ namespace _04SocketThread
     {
         static void Main(string[] args)
         {
-            Socket mySever = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-            mySever.Bind(new IPEndPoint(IPAddress.Any, 4554));
-            mySever.Listen(10);
+            Socket myServer = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+            myServer.Bind(new IPEndPoint(IPAddress.Any, 4554));
+            myServer.Listen(10);
             // Accepting is asynchronous; the ReadKey below keeps the process alive, and any key
             // press ends the server.
-            mySever.BeginAccept(new AsyncCallback(ClientAcceptCallBack), mySever);
+            myServer.BeginAccept(new AsyncCallback(ClientAcceptCallBack), myServer);
             Console.WriteLine("Server is Ready！");
             Console.ReadKey();
         }
@@ -25,13 +25,13 @@ namespace _04SocketThread
 
         static void ClientAcceptCallBack(IAsyncResult result)
         {
-            Socket mySever = (Socket)result.AsyncState;
-            Socket clientScoket = mySever.EndAccept(result);
+            Socket myServer = (Socket)result.AsyncState;
+            Socket clientSocket = myServer.EndAccept(result);
             // UTF-16 encoding, so a client must decode with the same encoding; every character
             // costs two bytes.
             try
             {
-                clientScoket.Send(Encoding.Unicode.GetBytes("Hi,I accept your request at " + DateTime.Now.ToString()));
+                clientSocket.Send(Encoding.Unicode.GetBytes("Hi,I accept your request at " + DateTime.Now.ToString()));
             }
             catch (SocketException socketEx)
             {
@@ -44,11 +44,11 @@ namespace _04SocketThread
              {
                  // Connected reflects only the last socket operation, so a dropped client is
                  // usually noticed after a Send fails.
-                 if (clientScoket.Connected)
+                 if (clientSocket.Connected)
                  {
                      try
                      {
-                         clientScoket.Send(Encoding.Unicode.GetBytes("I accept your orther request at " + DateTime.Now.ToString()));
+                         clientSocket.Send(Encoding.Unicode.GetBytes("I accept your orther request at " + DateTime.Now.ToString()));
                      }
                      catch (SocketException socketEx)
                      {
@@ -66,9 +66,9 @@ namespace _04SocketThread
             // Receiving starts only after the greeting and timer are set up for this client. Each
             // client has its own buffer, handed to ReceiveCallBack together with its socket.
             byte[] buffer = new byte[1024];
-            clientScoket.BeginReceive(buffer, 0, buffer.Length, SocketFlags.None, new AsyncCallback(ReceiveCallBack), Tuple.Create(clientScoket, buffer));
+            clientSocket.BeginReceive(buffer, 0, buffer.Length, SocketFlags.None, new AsyncCallback(ReceiveCallBack), Tuple.Create(clientSocket, buffer));
             // Re-arming the accept after handling one client is what lets further clients connect.
-            mySever.BeginAccept(new AsyncCallback(ClientAcceptCallBack), mySever);
+            myServer.BeginAccept(new AsyncCallback(ClientAcceptCallBack), myServer);
         }
 
         static void ReceiveCallBack(IAsyncResult result)
@@ -76,24 +76,24 @@ namespace _04SocketThread
             Tuple<Socket, byte[]> state = (Tuple<Socket, byte[]>)result.AsyncState;
             try
             {
-                Socket clientScoket = state.Item1;
+                Socket clientSocket = state.Item1;
                 byte[] buffer = state.Item2;
 
-                int receiveNumber = clientScoket.EndReceive(result);
+                int receiveNumber = clientSocket.EndReceive(result);
                 // Zero bytes means the client closed its side; the socket is closed and no further
                 // receive is posted.
                 if (receiveNumber == 0)
                 {
-                    clientScoket.Close();
+                    clientSocket.Close();
                     return;
                 }
                 // A 1024-byte read can end mid-character or mid-message, since TCP carries no
                 // message boundaries.
                 string receiveStr = Encoding.Unicode.GetString(buffer, 0, receiveNumber);
 
-                Console.WriteLine(receiveStr + " from " + clientScoket.RemoteEndPoint.ToString());
+                Console.WriteLine(receiveStr + " from " + clientSocket.RemoteEndPoint.ToString());
 
-                clientScoket.BeginReceive(buffer, 0, buffer.Length, SocketFlags.None, new AsyncCallback(ReceiveCallBack), state);
+                clientSocket.BeginReceive(buffer, 0, buffer.Length, SocketFlags.None, new AsyncCallback(ReceiveCallBack), state);
 
             }
             catch (Exception ex)
