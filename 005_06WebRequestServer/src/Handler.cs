@@ -10,7 +10,7 @@ namespace _06WebRequestServer {
     public void ProcessRequest(HttpContext context) {
       byte[] buffer = new Byte[1024];
       // One Read call of at most 1024 bytes, so a longer body is cut off.
-      int length = context.Request.InputStream.Read(buffer, 0, 1024);
+      int length = context.Request.InputStream.Read(buffer, 0, buffer.Length);
       string str = Encoding.Unicode.GetString(buffer, 0, length);
       // Body is read as UTF-16 text and the number is taken from after the first colon. With no
       // colon there is no second element and indexing throws; a non-numeric part makes int.Parse
